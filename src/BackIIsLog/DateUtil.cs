@@ -192,9 +192,9 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetQuarterFirstDay(DateTime dateTime)
         {
-            // (Month-1)%3 is the number of months since the quarter start. May 17 gives 1, so
-            // April 17, then AddDays(-16) gives April 1.
-            return dateTime.AddMonths(0 - ((dateTime.Month - 1) % 3)).AddDays(1 - dateTime.Day);
+            // (Month-1)%3 is the number of months since the quarter start. May 17 goes to May 1
+            // first, then back 1 month to April 1, so a 31st never meets a 30-day month.
+            return dateTime.AddDays(1 - dateTime.Day).AddMonths(0 - ((dateTime.Month - 1) % 3));
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace BackIIsLog
         private String poly;
         private String polyString;
         private string[] dirs;
-        private string configXmlPath = Application.StartupPath + "../settings.xml";
+        private string configXmlPath = Path.Combine(Application.StartupPath, "settings.xml");
         private String rarPath = @"C:\Program Files\winrar\Rar.exe";
 
         public DelegateStart DelegateStart;
@@ -46,6 +46,7 @@ namespace BackIIsLog
         private Label label5;
 
         int totalFileCount = 0;
+        private bool exiting;
 
 		/// <summary>
 		/// 必需的设计器变量。
@@ -85,6 +86,8 @@ namespace BackIIsLog
                     // Background, so an unfinished worker does not keep the process alive once the
                     // form closes.
                     timedProgress.IsBackground = true;
+                    // The worker's first Invoke needs the window handle.
+                    this.CreateHandle();
                     timedProgress.Start();
                 }
                 else
@@ -313,8 +316,12 @@ namespace BackIIsLog
         {
             if (MessageBox.Show(message, "系统提示", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
             {
-                // Opens the target folder in the shell.
-                Process.Start(targetPath);
+                // Opens the target folder in the shell. Mono's shell never runs the desktop's
+                // folder opener, so there it is named.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    Process.Start("xdg-open", "\"" + targetPath + "\"");
+                else
+                    Process.Start(targetPath);
             }
             btnStart.Enabled = true;
             btnStop.Enabled = false;
@@ -660,7 +667,7 @@ namespace BackIIsLog
 
         public static void WriteLog(string strLog)
         {
-            string sFilePath = Application.StartupPath + "../error.txt";
+            string sFilePath = Path.Combine(Application.StartupPath, "error.txt");
             FileStream fs = new FileStream(sFilePath, FileMode.OpenOrCreate, FileAccess.Write);
             StreamWriter sw = new StreamWriter(fs);
             // OpenOrCreate does not truncate, so seeking to the end makes each call append instead
@@ -716,7 +723,7 @@ namespace BackIIsLog
 
                         string name1;
                         sourcePath = subPath;
-                        name1 = sourcePath.Substring(sourcePath.LastIndexOf("\\"));
+                        name1 = sourcePath.Substring(sourcePath.LastIndexOf(Path.DirectorySeparatorChar));
 
                         if (polyString == "按月备份（每一天增量）")
                         {
@@ -764,10 +771,10 @@ namespace BackIIsLog
                                 // same archive.
                                 if (this.WinRarFile(targetPath + name1 + @"\" + poly.Remove(poly.Length - 2) + ".rar", dirPath + @"\" + poly + "*.log"))
                                 {
-                                    if (DateUtil.GetMonthFirstDay(DateTime.Now) == DateTime.Now)
+                                    if (DateUtil.GetMonthFirstDay(DateTime.Now).Date == DateTime.Now.Date)
                                     {
-                                        this.poly = "ex" + DateTime.Now.AddMonths(-2).ToString("yy") + DateTime.Now.AddMonths(-2).ToString("MM");
-                                        string strCmd = "del /F /S /Q \"" + dirPath + @"\" + poly + "*.log\"";
+                                        string oldPoly = "ex" + DateTime.Now.AddMonths(-2).ToString("yy") + DateTime.Now.AddMonths(-2).ToString("MM");
+                                        string strCmd = "del /F /S /Q \"" + dirPath + @"\" + oldPoly + "*.log\"";
                                         this.CmdCommand(strCmd);
                                     }
                                 }
@@ -783,10 +790,10 @@ namespace BackIIsLog
                                     }
                                     else if (poly.Length == 8)
                                     {
-                                        if (DateUtil.GetMonthFirstDay(DateTime.Now) == DateTime.Now)
+                                        if (DateUtil.GetMonthFirstDay(DateTime.Now).Date == DateTime.Now.Date)
                                         {
-                                            this.poly = "ex" + DateTime.Now.AddMonths(-2).ToString("yy") + DateTime.Now.AddMonths(-2).ToString("MM");
-                                            string strCmd = "del /F /S /Q \"" + dirPath + @"\" + poly + "*.log\"";
+                                            string oldPoly = "ex" + DateTime.Now.AddMonths(-2).ToString("yy") + DateTime.Now.AddMonths(-2).ToString("MM");
+                                            string strCmd = "del /F /S /Q \"" + dirPath + @"\" + oldPoly + "*.log\"";
                                             this.CmdCommand(strCmd);
                                         }
                                     }
@@ -801,7 +808,8 @@ namespace BackIIsLog
                     //线程被终端了
                     return;
                 }
-                catch (Exception ex)
+                // An abort comes from closing the window; reporting it would wait on the closing UI thread.
+                catch (Exception ex) when (!(ex is ThreadAbortException))
                 {
                     this.Invoke(this.DelegateDoException, new object[] { ex });
                 }
@@ -837,9 +845,9 @@ namespace BackIIsLog
 
                     string name1;
                     sourcePath = subPath;
-                    // Keeps the leading backslash. For ...\logs\site the result is \site, so
+                    // Keeps the leading separator. For ...\logs\site the result is \site, so
                     // targetPath + name1 needs no separator.
-                    name1 = sourcePath.Substring(sourcePath.LastIndexOf("\\"));
+                    name1 = sourcePath.Substring(sourcePath.LastIndexOf(Path.DirectorySeparatorChar));
 
                     if (polyString == "按月备份（每一天增量）")
                     {
@@ -892,7 +900,7 @@ namespace BackIIsLog
                             // are dropped from the 8-character prefix.
                             if (this.WinRarFile(targetPath + name1 + @"\" + poly.Remove(poly.Length - 2) + ".rar", dirPath + @"\" + poly + "*.log"))
                             {
-                                if (DateUtil.GetMonthFirstDay(DateTime.Now) == DateTime.Now)
+                                if (DateUtil.GetMonthFirstDay(DateTime.Now).Date == DateTime.Now.Date)
                                 {
                                     string strCmd = "del /F /S /Q \"" + dirPath + @"\" + poly.Remove(poly.Length - 2) + "*.log\"";
                                     this.CmdCommand(strCmd);
@@ -925,7 +933,8 @@ namespace BackIIsLog
             {
                 //线程被终端了
             }
-            catch (Exception ex)
+            // An abort comes from closing the window; reporting it would wait on the closing UI thread.
+            catch (Exception ex) when (!(ex is ThreadAbortException))
             {
                 this.Invoke(this.DelegateDoException, new object[] { ex });
             }
@@ -966,6 +975,13 @@ namespace BackIIsLog
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
+            // Mono's Application.Exit raises OnClosing again: that nested call only closes.
+            if (exiting)
+            {
+                base.OnClosing(e);
+                return;
+            }
+            exiting = true;
             try
             {
                 try
@@ -1148,7 +1164,7 @@ namespace BackIIsLog
             // 
             this.lblInfo.Location = new System.Drawing.Point(67, 260);
             this.lblInfo.Name = "lblInfo";
-            this.lblInfo.Size = new System.Drawing.Size(446, 11);
+            this.lblInfo.Size = new System.Drawing.Size(446, 12);
             this.lblInfo.TabIndex = 8;
             // 
             // btnStart
