@@ -87,11 +87,7 @@ namespace BackIIsLog.Tests
             {
                 FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                 Boxes.Add(text == null ? box.Text : (string)text.GetValue(box));
-                Button answer = Descendants(box).OfType<Button>().FirstOrDefault(b => b.Text == "No" || b.Text == "OK");
-                if (answer != null)
-                    answer.PerformClick();
-                else
-                    box.Close();
+                Descendants(box).OfType<Button>().First(b => b.Text == "No" || b.Text == "OK").PerformClick();
             }
             if (boxes.Count == 0 && Form != null && Form.Visible && done(this))
             {
