@@ -34,11 +34,10 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetWorkWeekFirstDay(DateTime dt)
         {
-            // The result is Now shifted by whole days, so the current time of day is kept.
-            System.DateTime nowDate = System.DateTime.Now;
+            // The result is dt shifted by whole days, so its time of day is kept.
             // The offset is 1 minus DayOfWeek. On a Wednesday (3) it is -2, giving Monday. On a
             // Sunday (0) it is +1, giving the following Monday.
-            return nowDate.AddDays(Convert.ToDouble(1 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)));
+            return dt.AddDays(Convert.ToDouble(1 - Convert.ToInt16(dt.DayOfWeek)));
         }
 
         /// <summary>
@@ -46,9 +45,8 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetWorkWeekLastDay(DateTime dt)
         {
-            System.DateTime nowDate = System.DateTime.Now;
             // The offset is 5 minus DayOfWeek. On a Wednesday it is +2, giving Friday.
-            return nowDate.AddDays(Convert.ToDouble(5 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)));
+            return dt.AddDays(Convert.ToDouble(5 - Convert.ToInt16(dt.DayOfWeek)));
         }
 
         /// <summary>
@@ -56,10 +54,9 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetWeekLastDay(DateTime dt)
         {
-            System.DateTime nowDate = System.DateTime.Now;
             // The offset is 7 minus DayOfWeek, so the week ends on Sunday. On a Wednesday it is
             // +4. On a Sunday it is +7.
-            return nowDate.AddDays(Convert.ToDouble(7 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)));
+            return dt.AddDays(Convert.ToDouble(7 - Convert.ToInt16(dt.DayOfWeek)));
         }
 
         /// <summary>
@@ -67,9 +64,8 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetFrontWeekFirstDay(DateTime dt)
         {
-            System.DateTime nowDate = System.DateTime.Now;
             // This is the Monday offset minus 7 days, giving the Monday one week earlier.
-            return nowDate.AddDays(Convert.ToDouble(1 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)) - 7);
+            return dt.AddDays(Convert.ToDouble(1 - Convert.ToInt16(dt.DayOfWeek)) - 7);
         }
 
         /// <summary>
@@ -77,8 +73,7 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetFrontWorkWeekLastDay(DateTime dt)
         {
-            System.DateTime nowDate = System.DateTime.Now;
-            return nowDate.AddDays(Convert.ToDouble(5 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)) - 7);
+            return dt.AddDays(Convert.ToDouble(5 - Convert.ToInt16(dt.DayOfWeek)) - 7);
         }
 
         /// <summary>
@@ -86,14 +81,12 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetFrontWeekLastDay(DateTime dt)
         {
-            System.DateTime nowDate = System.DateTime.Now;
-            return nowDate.AddDays(Convert.ToDouble(7 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)) - 7);
+            return dt.AddDays(Convert.ToDouble(7 - Convert.ToInt16(dt.DayOfWeek)) - 7);
         }
         public static DateTime GetAfterWeekFirstDay(DateTime dt)
         {
-            System.DateTime nowDate = System.DateTime.Now;
-            // The -7 and +7 cancel out, so this equals the current work-week Monday.
-            return nowDate.AddDays(Convert.ToDouble(1 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)) - 7 + 7);
+            // This is the Monday offset plus 7 days, giving the Monday one week later.
+            return dt.AddDays(Convert.ToDouble(1 - Convert.ToInt16(dt.DayOfWeek)) + 7);
         }
 
         /// <summary>
@@ -101,8 +94,7 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetAfterWorkWeekLastDay(DateTime dt)
         {
-            System.DateTime nowDate = System.DateTime.Now;
-            return nowDate.AddDays(Convert.ToDouble(5 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)) - 7 + 7);
+            return dt.AddDays(Convert.ToDouble(5 - Convert.ToInt16(dt.DayOfWeek)) + 7);
         }
 
         /// <summary>
@@ -110,8 +102,7 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetAfterWeekLastDay(DateTime dt)
         {
-            System.DateTime nowDate = System.DateTime.Now;
-            return nowDate.AddDays(Convert.ToDouble(7 - Convert.ToInt16(System.DateTime.Now.DayOfWeek)) - 7 + 7);
+            return dt.AddDays(Convert.ToDouble(7 - Convert.ToInt16(dt.DayOfWeek)) + 7);
         }
         #endregion
 
@@ -175,8 +166,8 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetYearFirstDay(DateTime dateTime)
         {
-            // The year comes from the clock, and the result is midnight on 1 January.
-            return System.DateTime.Parse(System.DateTime.Now.ToString("yyyy-01-01"));
+            // The year comes from the argument, and the result is midnight on 1 January.
+            return System.DateTime.Parse(dateTime.ToString("yyyy-01-01"));
         }
 
         /// <summary>
@@ -184,7 +175,7 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetYearLastDay(DateTime dateTime)
         {
-            return System.DateTime.Parse(System.DateTime.Now.ToString("yyyy-01-01")).AddYears(1).AddDays(-1);
+            return System.DateTime.Parse(dateTime.ToString("yyyy-01-01")).AddYears(1).AddDays(-1);
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace BackIIsLog
                 MessageBox.Show("WinRar 路径错误。" + rarPath + " 找不到", "系统提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             else
-                if (infocoll[0].Poly != string.Empty && infocoll[0].SourcePath != string.Empty && infocoll[0].TargetPath != string.Empty)
+                if (infocoll != null && infocoll.Count > 0 && infocoll[0].Poly != string.Empty && infocoll[0].SourcePath != string.Empty && infocoll[0].TargetPath != string.Empty)
                 {
                     // The delegates must be assigned before the thread starts, because the worker
                     // invokes them. DelegateStart decides whether paths come from the settings
@@ -689,11 +689,12 @@ namespace BackIIsLog
             start.CreateNoWindow = true;
             Process p = Process.Start(start);
 
-            // "exit" follows the command so that cmd ends and WaitForExit returns.
+            // "exit" follows the command so that cmd ends. The output is read before waiting,
+            // so that cmd never blocks on a full pipe.
             p.StandardInput.WriteLine(command);
             p.StandardInput.WriteLine("exit");
-            p.WaitForExit();
             string strRst = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
             p.Close();
             // Whatever cmd printed is appended to the error log with a timestamp.
             WriteLog(DateTime.Now.ToString() + " " + strRst);
@@ -953,9 +954,11 @@ namespace BackIIsLog
                 proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 proc.Start();
                 proc.WaitForExit();
+                int exitCode = proc.ExitCode;
+                proc.Close();
                 // Only exit code 0 counts as success. Callers delete originals only on true, so
                 // any non-zero exit leaves the source logs in place.
-                if (proc.ExitCode == 0)
+                if (exitCode == 0)
                 {
                     return true;
                 }

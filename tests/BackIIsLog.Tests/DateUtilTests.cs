@@ -25,5 +25,23 @@ namespace BackIIsLog.Tests
             Assert.Equal("星期三", DateUtil.GetChineseWeekName(quarterLastDay));
             Assert.Equal("日", DateUtil.GetWeekName(new DateTime(2026, 10, 4)));
         }
+
+        [Fact]
+        public void WeekAndYearHelpersFollowTheirArgument()
+        {
+            DateTime wednesday = new DateTime(2024, 2, 14);
+            Assert.Equal(new DateTime(2024, 2, 12), DateUtil.GetWorkWeekFirstDay(wednesday));
+            Assert.Equal(new DateTime(2024, 2, 16), DateUtil.GetWorkWeekLastDay(wednesday));
+            Assert.Equal(new DateTime(2024, 2, 18), DateUtil.GetWeekLastDay(wednesday));
+            Assert.Equal(new DateTime(2024, 2, 5), DateUtil.GetFrontWeekFirstDay(wednesday));
+            Assert.Equal(new DateTime(2024, 2, 9), DateUtil.GetFrontWorkWeekLastDay(wednesday));
+            Assert.Equal(new DateTime(2024, 2, 11), DateUtil.GetFrontWeekLastDay(wednesday));
+            Assert.Equal(new DateTime(2024, 2, 19), DateUtil.GetAfterWeekFirstDay(wednesday));
+            Assert.Equal(new DateTime(2024, 2, 23), DateUtil.GetAfterWorkWeekLastDay(wednesday));
+            Assert.Equal(new DateTime(2024, 2, 25), DateUtil.GetAfterWeekLastDay(wednesday));
+
+            Assert.Equal(new DateTime(2024, 1, 1), DateUtil.GetYearFirstDay(wednesday));
+            Assert.Equal(new DateTime(2024, 12, 31), DateUtil.GetYearLastDay(wednesday));
+        }
     }
 }

@@ -85,6 +85,10 @@ namespace BackIIsLog.Tests
 
             FormRun.WriteSettings(FormRun.Rar);
             Assert.Empty(FormRun.Run(r => { }, r => true).Boxes);
+
+            // An entry without its attributes is reported, and the window still opens.
+            File.WriteAllText(FormRun.Settings, "<root><child SourcePath=\"\" TargetPath=\"\" Poly=\"\">" + FormRun.Rar + "</child><child /></root>");
+            Assert.Single(FormRun.Run(r => { }, r => true).Boxes);
         }
 
         [Fact]
@@ -128,14 +132,32 @@ namespace BackIIsLog.Tests
             Tree(month + "01");
             FormRun.WriteSettings(FormRun.Rar, Source, Target, Month);
 
-            Process program = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Application.StartupPath, "BackIIsLog.exe") + "\"")
+            RunUnattended("mono");
+            Assert.Equal(new[] { "ex" + month + "01.log" }, Archived("Month", "ex" + month));
+            Assert.Empty(LogsLeft());
+
+            // On the first of a month the daily rule also deletes the logs of two months before,
+            // in each log folder, and every folder is archived by the same day.
+            string second = Path.Combine(Source, "LogFiles", "W3SVC2");
+            Directory.CreateDirectory(second);
+            foreach (string folder in new[] { Logs, second })
+                foreach (string day in new[] { "261031", "261130" })
+                    File.WriteAllText(Path.Combine(folder, "ex" + day + ".log"), day);
+            FormRun.WriteSettings(FormRun.Rar, Source, Target, "当前时间之前的一天");
+            RunUnattended("faketime", "\"2026-12-01 02:00:00\" mono ");
+            Assert.Equal(new[] { "ex261130.rar" }, Directory.GetFiles(Path.Combine(Target, "LogFiles", "Day")).Select(Path.GetFileName));
+            Assert.Equal(new[] { "ex261130.log" }, LogsLeft());
+            Assert.Equal(new[] { "ex261130.log" }, Directory.GetFiles(second).Select(Path.GetFileName));
+        }
+
+        private static void RunUnattended(string command, string arguments = "")
+        {
+            Process program = Process.Start(new ProcessStartInfo(command, arguments + "\"" + Path.Combine(Application.StartupPath, "BackIIsLog.exe") + "\"")
             {
                 UseShellExecute = false
             });
             Assert.True(program.WaitForExit(60000));
             Assert.Equal(0, program.ExitCode);
-            Assert.Equal(new[] { "ex" + month + "01.log" }, Archived("Month", "ex" + month));
-            Assert.Empty(LogsLeft());
         }
 
         [Fact]
@@ -195,7 +217,7 @@ namespace BackIIsLog.Tests
         }
 
         [Fact]
-        public void LogGetsTheDelOutputOfAMonthRun()
+        public void LogGetsTheDelOutputOfMonthAndYearRuns()
         {
             FormRun.WriteSettings(FormRun.Rar);
             Tree("261105");
@@ -204,6 +226,12 @@ namespace BackIIsLog.Tests
 
             FormRun.Backup(Source, Target, Month, Date);
             Assert.Contains("Deleted file - " + Path.Combine(Logs, "ex261105.log"), File.ReadAllText(log));
+
+            // Hourly logs of a year: cmd prints more than a pipe holds before it exits.
+            Tree(Enumerable.Range(0, 1200).Select(hour => new DateTime(2025, 1, 1).AddHours(hour).ToString("yyMMddHH")).ToArray());
+            FormRun.Backup(Source, Target, "当前时间之前的一年", Date);
+            Assert.Empty(LogsLeft());
+            Assert.Contains("Deleted file - " + Path.Combine(Logs, "ex25021923.log"), File.ReadAllText(log));
         }
 
         [Fact]
