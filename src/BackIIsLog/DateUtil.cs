@@ -37,7 +37,7 @@ namespace BackIIsLog
             // The result is dt shifted by whole days, so its time of day is kept.
             // The offset is 1 minus DayOfWeek. On a Wednesday (3) it is -2, giving Monday. On a
             // Sunday (0) it is +1, giving the following Monday.
-            return dt.AddDays(Convert.ToDouble(1 - Convert.ToInt16(dt.DayOfWeek)));
+            return dt.AddDays(1 - Convert.ToInt16(dt.DayOfWeek));
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace BackIIsLog
         public static DateTime GetWorkWeekLastDay(DateTime dt)
         {
             // The offset is 5 minus DayOfWeek. On a Wednesday it is +2, giving Friday.
-            return dt.AddDays(Convert.ToDouble(5 - Convert.ToInt16(dt.DayOfWeek)));
+            return dt.AddDays(5 - Convert.ToInt16(dt.DayOfWeek));
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace BackIIsLog
         {
             // The offset is 7 minus DayOfWeek, so the week ends on Sunday. On a Wednesday it is
             // +4. On a Sunday it is +7.
-            return dt.AddDays(Convert.ToDouble(7 - Convert.ToInt16(dt.DayOfWeek)));
+            return dt.AddDays(7 - Convert.ToInt16(dt.DayOfWeek));
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace BackIIsLog
         public static DateTime GetFrontWeekFirstDay(DateTime dt)
         {
             // This is the Monday offset minus 7 days, giving the Monday one week earlier.
-            return dt.AddDays(Convert.ToDouble(1 - Convert.ToInt16(dt.DayOfWeek)) - 7);
+            return dt.AddDays(1 - Convert.ToInt16(dt.DayOfWeek) - 7);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetFrontWorkWeekLastDay(DateTime dt)
         {
-            return dt.AddDays(Convert.ToDouble(5 - Convert.ToInt16(dt.DayOfWeek)) - 7);
+            return dt.AddDays(5 - Convert.ToInt16(dt.DayOfWeek) - 7);
         }
 
         /// <summary>
@@ -81,12 +81,12 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetFrontWeekLastDay(DateTime dt)
         {
-            return dt.AddDays(Convert.ToDouble(7 - Convert.ToInt16(dt.DayOfWeek)) - 7);
+            return dt.AddDays(7 - Convert.ToInt16(dt.DayOfWeek) - 7);
         }
         public static DateTime GetAfterWeekFirstDay(DateTime dt)
         {
             // This is the Monday offset plus 7 days, giving the Monday one week later.
-            return dt.AddDays(Convert.ToDouble(1 - Convert.ToInt16(dt.DayOfWeek)) + 7);
+            return dt.AddDays(1 - Convert.ToInt16(dt.DayOfWeek) + 7);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetAfterWorkWeekLastDay(DateTime dt)
         {
-            return dt.AddDays(Convert.ToDouble(5 - Convert.ToInt16(dt.DayOfWeek)) + 7);
+            return dt.AddDays(5 - Convert.ToInt16(dt.DayOfWeek) + 7);
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace BackIIsLog
         /// </summary>
         public static DateTime GetAfterWeekLastDay(DateTime dt)
         {
-            return dt.AddDays(Convert.ToDouble(7 - Convert.ToInt16(dt.DayOfWeek)) + 7);
+            return dt.AddDays(7 - Convert.ToInt16(dt.DayOfWeek) + 7);
         }
         #endregion
 
