@@ -376,7 +376,7 @@ namespace BackIIsLog
 		private void TimedProgressProc()
 		{
             int i;
-            string sourcePath, name, monthName;
+            string name, monthName;
             string[] fileNames;
             string[] dirs;
 
@@ -391,20 +391,18 @@ namespace BackIIsLog
 				{
                     if (timedProgress == null) return;
 
-                    string name1;
-                    sourcePath = subPath;
-                    name1 = sourcePath.Substring(sourcePath.LastIndexOf("\\"));
+                    string name1 = subPath.Substring(subPath.LastIndexOf("\\"));
 
                     switch (poly.Length)
                     {
                         case 4:
                         case 6:
                             monthName = poly.Length == 4 ? "\\Month" : "\\Day";
-                            if (!Directory.Exists(sourcePath + monthName))
+                            if (!Directory.Exists(subPath + monthName))
                             {
                                 break;
                             }
-                            fileNames = Directory.GetFileSystemEntries(sourcePath + monthName, GetSourceFileName(poly));
+                            fileNames = Directory.GetFileSystemEntries(subPath + monthName, GetSourceFileName(poly));
                             if (fileNames.Length == 0)
                             {
                                 break;
@@ -423,19 +421,18 @@ namespace BackIIsLog
                                 catch
                                 { }
                             }
-                            if (this.WinRarFile(targetPath + name1 + @"\" + name + "\\" + poly + ".rar", sourcePath + monthName + @"\" + GetSourceFileName(poly)))
+                            if (this.WinRarFile(targetPath + name1 + @"\" + name + "\\" + poly + ".rar", subPath + monthName + @"\" + GetSourceFileName(poly)))
                             {
-                                string strCmd = "del /F /S /Q \"" + sourcePath + monthName + "\\" + GetSourceFileName(poly) + "\"";
+                                string strCmd = "del /F /S /Q \"" + subPath + monthName + "\\" + GetSourceFileName(poly) + "\"";
                                 this.CmdCommand(strCmd);
                             }
                             break;
                         case 5:
                         default:
 
-                            string[] subDirs = this.GetDirctoryNames(sourcePath);
-                            foreach (string dir in subDirs)
+                            string[] subDirs = this.GetDirctoryNames(subPath);
+                            foreach (string dirPath in subDirs)
                             {
-                                string dirPath = dir;
                                 fileNames = Directory.GetFileSystemEntries(dirPath, GetSourceFileName(poly));
                                 if (fileNames.Length == 0)
                                 { continue; }
@@ -472,7 +469,6 @@ namespace BackIIsLog
         private void TimedProgressProc1()
 		{
             int i;
-            string sourcePath;
             string[] fileNames;
             string[] dirs;
 
@@ -487,9 +483,7 @@ namespace BackIIsLog
 				{
                     if (timedProgress == null) return;
 
-                    string name1;
-                    sourcePath = subPath;
-                    name1 = sourcePath.Substring(sourcePath.LastIndexOf("\\"));
+                    string name1 = subPath.Substring(subPath.LastIndexOf("\\"));
 
                     switch (poly.Length)
                     {
@@ -503,10 +497,9 @@ namespace BackIIsLog
                             break;
                     }
 
-                    string[] subDirs = this.GetDirctoryNames(sourcePath);
-                    foreach (string dir in subDirs)
+                    string[] subDirs = this.GetDirctoryNames(subPath);
+                    foreach (string dirPath in subDirs)
                     {
-                        string dirPath = dir;
                         fileNames = Directory.GetFileSystemEntries(dirPath, poly + "*.log");
                         if (fileNames.Length == 0)
                         { continue; }
@@ -645,7 +638,6 @@ namespace BackIIsLog
         /// </summary>
         private XmlDocument ReadXmlSettings(string xmldoc)
         {
-            XmlDocument configXml = new XmlDocument();
             try
             {
                 if (System.IO.File.Exists(xmldoc))
@@ -706,7 +698,6 @@ namespace BackIIsLog
             try
             {
                 int i;
-                string sourcePath;
                 string[] fileNames;
                 string[] dirs;
 
@@ -722,9 +713,7 @@ namespace BackIIsLog
                         // Same per-folder stop check as in the manual loop.
                         if (timedProgress == null) return;
 
-                        string name1;
-                        sourcePath = subPath;
-                        name1 = sourcePath.Substring(sourcePath.LastIndexOf(Path.DirectorySeparatorChar));
+                        string name1 = subPath.Substring(subPath.LastIndexOf(Path.DirectorySeparatorChar));
 
                         if (polyString == "按月备份（每一天增量）")
                         {
@@ -745,10 +734,9 @@ namespace BackIIsLog
                             }
                         }
 
-                        string[] subDirs = this.GetDirctoryNames(sourcePath);
-                        foreach (string dir in subDirs)
+                        string[] subDirs = this.GetDirctoryNames(subPath);
+                        foreach (string dirPath in subDirs)
                         {
-                            string dirPath = dir;
                             fileNames = Directory.GetFileSystemEntries(dirPath, poly + "*.log");
                             if (fileNames.Length == 0)
                             { continue; }
@@ -827,7 +815,6 @@ namespace BackIIsLog
         private void TimedProgressProc2()
         {
             int i;
-            string sourcePath;
             string[] fileNames;
             string[] dirs;
 
@@ -844,11 +831,9 @@ namespace BackIIsLog
                     // top-level folder.
                     if (timedProgress == null) return;
 
-                    string name1;
-                    sourcePath = subPath;
                     // Keeps the leading separator. For ...\logs\site the result is \site, so
                     // targetPath + name1 needs no separator.
-                    name1 = sourcePath.Substring(sourcePath.LastIndexOf(Path.DirectorySeparatorChar));
+                    string name1 = subPath.Substring(subPath.LastIndexOf(Path.DirectorySeparatorChar));
 
                     if (polyString == "按月备份（每一天增量）")
                     {
@@ -872,10 +857,9 @@ namespace BackIIsLog
                         }
                     }
 
-                    string[] subDirs = this.GetDirctoryNames(sourcePath);
-                    foreach (string dir in subDirs)
+                    string[] subDirs = this.GetDirctoryNames(subPath);
+                    foreach (string dirPath in subDirs)
                     {
-                        string dirPath = dir;
                         // Only folders holding at least one matching log are archived and counted
                         // on the progress bar.
                         fileNames = Directory.GetFileSystemEntries(dirPath, poly + "*.log");
